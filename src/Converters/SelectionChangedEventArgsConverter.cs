@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Specialized;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace SELTEVIA.RemoteManager.Core.Converters
+{
+    public class SelectionChangedEventArgsConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType,object parameter, CultureInfo culture)
+        {
+           
+            NotifyCollectionChangedEventArgs args = value as NotifyCollectionChangedEventArgs;
+            // Passes the event args through unchanged. Any other value, including null, throws
+            // ArgumentException.
+            if (!(value is NotifyCollectionChangedEventArgs))
+            {
+                throw new ArgumentException("Expected NotifyCollectionChangedEventArgs as value", "value");
+            }
+
+            return args;
+            
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value;
+        }
+    }
+
+}
