@@ -336,10 +336,10 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("{") && characteristicValue.Contains("}"))
                     {
-                        // When the fragment holds both braces, the first character already in the
-                        // builder is dropped before the new text is appended.
-                        StatisticsSensorValue.Remove(0, 1);
+                        // When the fragment holds both braces, the leading brace that
+                        // GetUntilOrEmpty keeps is dropped after the text is appended.
                         StatisticsSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                        StatisticsSensorValue.Remove(0, 1);
                     }
                     // Guards against a doubled opening brace left in the builder, which would
                     // otherwise be logged as "{{...}".
@@ -732,8 +732,8 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
         /// <summary>
         /// Reassembles "{C" records. When the opening fragment already contains "}", the record is
-        /// completed in one step. As in the H parser, the first buffered character is dropped
-        /// before appending.
+        /// completed in one step. As in the H parser, the leading brace is dropped after
+        /// appending.
         /// </summary>
         private async Task GetUnfilteredSensorValuesAsync(string characteristicValue)
         {
@@ -744,8 +744,8 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("{") && characteristicValue.Contains("}"))
                     {
-                        UnfilteredSensorValue.Remove(0, 1);
                         UnfilteredSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                        UnfilteredSensorValue.Remove(0, 1);
                     }
 
                     DataPackets.Add($"<-  {"{" + UnfilteredSensorValue.ToString() + "}"}");

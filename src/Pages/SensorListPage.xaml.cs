@@ -7,8 +7,22 @@ namespace SELTEVIA.RemoteManager.Core.Pages
 {
     public partial class SensorListPage : BaseTabbedPage
     {
+        public SensorListPage()
+        {
+            InitializeComponent();
+
+            // Each cell is built in code; its styles and converters are looked up on this page
+            // first, then on the App.
+            SensorList.ItemTemplate = new DataTemplate(() => new SensorItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
+        }
+
         private sealed partial class SensorItemTemplate
         {
+            /// <summary>
+            /// The elements whose resources FindResource searches, in order, before the App's.
+            /// </summary>
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one list cell: a 10-wide alarm colour strip in column 0 and the card in
             /// column 1. A new tree is made on each call, so every cell gets its own views and
@@ -59,7 +73,7 @@ namespace SELTEVIA.RemoteManager.Core.Pages
                 parentGrid.ColumnDefinitions.Add(columnDefinition1);
                 parentFrame.SetValue(Grid.ColumnProperty, 0);
                 parentFrame.SetValue(View.MarginProperty, new Thickness(0));
-                parentFrame.SetValue(Layout.PaddingProperty, new Thickness(0));
+                parentFrame.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
                 // The strip colour follows AlarmStatus through the shared converter, so the strip
                 // changes when the item raises a change for AlarmStatus.
                 parentFrame.SetBinding(VisualElement.BackgroundColorProperty, new Binding("AlarmStatus", converter: (IValueConverter)FindResource("AlarmStatusColorConverter")));
@@ -74,7 +88,7 @@ namespace SELTEVIA.RemoteManager.Core.Pages
 
                 stackLayout.SetValue(Grid.ColumnProperty, 1);
                 stackLayout.SetValue(View.MarginProperty, new Thickness(0));
-                stackLayout.SetValue(Layout.PaddingProperty, new Thickness(0));
+                stackLayout.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
                 stackLayout.SetValue(StackLayout.SpacingProperty, 0.0);
                 // The shadow box is added before the card grid, so it is drawn above the card
                 // inside the vertical stack.

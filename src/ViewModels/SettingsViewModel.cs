@@ -2,8 +2,6 @@ using Acr.UserDialogs;
 using MvvmCross.Core.ViewModels;
 using SELTEVIA.RemoteManager.Core.Models;
 using Xamarin.Forms;
-using MvvmCross.Platform;
-using Telerik.XamarinForms.DataControls.ListView;
 
 namespace SELTEVIA.RemoteManager.Core.ViewModels
 {

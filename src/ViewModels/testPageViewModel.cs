@@ -1,6 +1,5 @@
 using MvvmCross.Core.ViewModels;
 using Xamarin.Forms;
-using MvvmCross.Platform;
 using SELTEVIA.RemoteManager.Core.Models;
 
 namespace SELTEVIA.RemoteManager.Core.ViewModels
