@@ -1,5 +1,6 @@
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;
+using Plugin.BLE.Abstractions.EventArgs;
 using SELTEVIA.RemoteManager.Core.Pages;
 using SELTEVIA.RemoteManager.Core.ViewModels;
 using Xamarin.Forms;
@@ -30,6 +31,7 @@ namespace SELTEVIA.RemoteManager.Core.Tests
             AppDriver.TapRow(stations, "SELTEVIAScan 01");
 
             var sensorPage = Assert.IsType<SensorListPage>(app.Navigation.CurrentPage);
+            Assert.Equal(2, app.Navigation.StackDepth);
             Assert.Equal(new[] { "Sensors", "Logs" }, sensorPage.Children.Select(t => t.Title));
             var processing = SensorListViewModel._bluetoothProcessing;
             Assert.Same(station.Tx, Common.BluetoothProcessings.TxCharacteristic);
@@ -44,6 +46,27 @@ namespace SELTEVIA.RemoteManager.Core.Tests
 
             Assert.False(row.IsConnected);
             Assert.Equal(DeviceState.Disconnected, station.State);
+        }
+
+        [Fact]
+        public void StopSearchingShowsWhileAScanRunsAndEndsIt()
+        {
+            var app = new AppDriver(new StandInDevice("Kitchen speaker", -70), new StandInDevice("Car", -80));
+            var stop = AppDriver.Descendants(app.DeviceList.Children[1]).OfType<Button>().Single(b => b.Text == "Stop Searching");
+            var shown = false;
+            EventHandler<DeviceEventArgs> clickStop = (s, e) =>
+            {
+                shown = ((VisualElement)stop.Parent).IsVisible;
+                ((IButtonController)stop).SendClicked();
+            };
+            AppDriver.Radio.DeviceDiscovered += clickStop;
+
+            app.Refresh();
+            AppDriver.Radio.DeviceDiscovered -= clickStop;
+
+            Assert.True(shown);
+            Assert.False(((VisualElement)stop.Parent).IsVisible);
+            Assert.Equal("Kitchen speaker", AppDriver.Texts(AppDriver.Rows(AppDriver.List(app.DeviceList.Children[1])).Single())[0]);
         }
 
         [Fact]
