@@ -22,8 +22,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
 {
     public class CharacteristicUpdatedEventArgs : System.EventArgs
     {
-        public CharacteristicUpdatedEventArgs(ICharacteristic characteristic) { Characteristic = characteristic; }
-        public ICharacteristic Characteristic { get; }
     }
 
     public class DeviceEventArgs : System.EventArgs
@@ -33,9 +31,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class BluetoothStateChangedArgs : System.EventArgs
     {
-        public BluetoothStateChangedArgs(BluetoothState oldState, BluetoothState newState) { OldState = oldState; NewState = newState; }
-        public BluetoothState OldState { get; }
-        public BluetoothState NewState { get; }
     }
 }
 
@@ -106,9 +101,8 @@ namespace Plugin.BLE
             get { return _state; }
             set
             {
-                var oldState = _state;
                 _state = value;
-                StateChanged?.Invoke(this, new BluetoothStateChangedArgs(oldState, value));
+                StateChanged?.Invoke(this, new BluetoothStateChangedArgs());
             }
         }
 
@@ -215,7 +209,7 @@ namespace Plugin.BLE
         {
             if (!_updating) return;
             Value = Encoding.UTF8.GetBytes(fragment);
-            ValueUpdated?.Invoke(this, new CharacteristicUpdatedEventArgs(this));
+            ValueUpdated?.Invoke(this, new CharacteristicUpdatedEventArgs());
         }
     }
 }

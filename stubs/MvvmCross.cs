@@ -53,7 +53,6 @@ namespace MvvmCross.Plugins.Messenger
 {
     public abstract class MvxMessage
     {
-        protected MvxMessage(object sender) { Sender = sender; }
-        public object Sender { get; }
+        protected MvxMessage(object sender) { }
     }
 }

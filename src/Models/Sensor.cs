@@ -12,7 +12,7 @@ namespace SELTEVIA.RemoteManager.Core.Models
     public class Sensor : BindableBase
     {
         /// <summary>
-        /// Held false while a station's "{G" limits record arrives.
+        /// Set false when a station's "{G" limits record arrives.
         /// </summary>
         public static bool shouldUpdate = true;
 
