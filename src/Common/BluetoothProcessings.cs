@@ -271,7 +271,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
             {
                 if (characteristicValue.Contains("}"))
                 {
-                    BufferedSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                    BufferedSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                     var bufferedValue = BufferedSensorValue.ToString();
                     // The builder is cleared right after this line, while the lambda runs later on
                     // the UI thread. The text is therefore copied into a local first; reading the
@@ -336,10 +336,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("{") && characteristicValue.Contains("}"))
                     {
-                        // When the fragment holds both braces, the leading brace that
-                        // GetUntilOrEmpty keeps is dropped after the text is appended.
-                        StatisticsSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
-                        StatisticsSensorValue.Remove(0, 1);
+                        // Every opening brace is removed before cutting at "}", as in the B
+                        // parser, so the text before a leading "}" may be empty.
+                        StatisticsSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                     }
                     // Guards against a doubled opening brace left in the builder, which would
                     // otherwise be logged as "{{...}".
@@ -396,7 +395,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
             {
                 if (characteristicValue.Contains("}"))
                 {
-                    LimitSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                    LimitSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                     DataPackets.Add($"<-  {"{" + LimitSensorValue.ToString() + "}"}");
                     LimitSensorValue.Clear();
                     StartSensorLimitValueRecord = false;
@@ -456,7 +455,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("}"))
                     {
-                        MessageCounterValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                        MessageCounterValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                         DataPackets.Add($"<-  {"{" + MessageCounterValue.ToString() + "}"}");
                         MessageCounterValue.Clear();
                         StartMessageCounterValueRecord = false;
@@ -574,7 +573,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("}"))
                     {
-                        FullSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                        FullSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                         DataPackets.Add($"<-  {"{" + FullSensorValue.ToString() + "}"}");
 
                         FullSensorValue.Clear();
@@ -631,7 +630,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("}"))
                     {
-                        SensorStationValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                        SensorStationValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                         DataPackets.Add($"<-  {"{" + SensorStationValue.ToString() + "}"}");
 
                         SensorStationValue.Clear();
@@ -687,7 +686,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("}"))
                     {
-                        StationSettingDValue.Append(characteristicValue.GetUntilOrEmpty("}"));
+                        StationSettingDValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                         DataPackets.Add($"<-  {"{" + StationSettingDValue.ToString() + "}"}");
 
                         StationSettingDValue.Clear();
@@ -732,8 +731,8 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
         /// <summary>
         /// Reassembles "{C" records. When the opening fragment already contains "}", the record is
-        /// completed in one step. As in the H parser, the leading brace is dropped after
-        /// appending.
+        /// completed in one step. As in the H parser, every opening brace is removed before cutting
+        /// at "}".
         /// </summary>
         private async Task GetUnfilteredSensorValuesAsync(string characteristicValue)
         {
@@ -744,8 +743,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 {
                     if (characteristicValue.Contains("{") && characteristicValue.Contains("}"))
                     {
-                        UnfilteredSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
-                        UnfilteredSensorValue.Remove(0, 1);
+                        UnfilteredSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                     }
 
                     DataPackets.Add($"<-  {"{" + UnfilteredSensorValue.ToString() + "}"}");

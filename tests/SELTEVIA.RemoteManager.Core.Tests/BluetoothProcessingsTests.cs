@@ -57,6 +57,8 @@ namespace SELTEVIA.RemoteManager.Core.Tests
         [InlineData("J", "{H1,2}", "<-  {H1,2}")]
         [InlineData("J", "{C3}", "<-  {C3}")]
         [InlineData("A", "{C3}", "<-  {C3}")]
+        [InlineData("A", "{E1,2}", "<-  {E1,2}")]
+        [InlineData("J", "{G5,6}", "<-  {G5,6}")]
         [InlineData("J", "\r{H1\r,2}", "<-  {H1,2}")]
         [InlineData("A", "\r{B5\r}", "<-  {B5}")]
         [InlineData("A", "{B1,{2}", "<-  {B1,2}")]
@@ -77,6 +79,17 @@ namespace SELTEVIA.RemoteManager.Core.Tests
             Receive("{H1}{H2,", "3}");
 
             Assert.Equal(new[] { "<-  {H1}", "<-  {H2,3}" }, processing.DataPackets.Skip(1));
+        }
+
+        [Fact]
+        public async Task ARecordOpenedAfterTheCloseOfAnotherIsCompletedByTheNext()
+        {
+            await processing.SendCommandToDevice("{Q}", "A");
+
+            Receive("{A1", "}{C1", "2}");
+
+            // The text before the "}" that closes A is logged by C as an empty entry of its own.
+            Assert.Equal(new[] { "<-  {A1}", "<-  {C12}" }, processing.DataPackets.Skip(1).Where(packet => packet != "<-  {}"));
         }
 
         [Fact]
