@@ -256,10 +256,10 @@ namespace SELTEVIA.RemoteManager.Core.Common
         }
 
         /// <summary>
-        /// Reassembles "{J" records that may be split across notifications. Rule: a fragment
-        /// containing "{J" but no "}" starts a record and sets the flag; later fragments are
-        /// appended until one containing "}" closes it. The record is then logged as "&lt;-
-        /// {...}". Example: fragment "{J1,2" stores "J1,2" with the flag set. Fragment "3,4}"
+        /// Reassembles "{J" records that may be split across notifications. Rule: while no record
+        /// is open, text before "{J" is dropped, and a fragment with no "}" after it starts a
+        /// record and sets the flag; later fragments are appended until one containing "}" closes
+        /// it. The record is then logged as "&lt;- {...}". Example: fragment "{J1,2" stores "J1,2" with the flag set. Fragment "3,4}"
         /// appends the text GetUntilOrEmpty returns for "}", then logs the record. The tag letter
         /// stays in the logged packet.
         /// </summary>
@@ -269,6 +269,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
             if (StartSensorBufferedValueRecord == false && characteristicValue.Contains("{J"))
             {
+                characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{J", StringComparison.Ordinal));
                 if (characteristicValue.Contains("}"))
                 {
                     BufferedSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
@@ -280,12 +281,11 @@ namespace SELTEVIA.RemoteManager.Core.Common
                     BufferedSensorValue.Clear();
                     StartSensorBufferedValueRecord = false;
 
-                    // Trailing text after the closing brace is read from the current
-                    // characteristic value, not from the argument. It is parsed again so that a
-                    // second record in the same notification is not lost.
-                    if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                    // Trailing text after the closing brace is parsed again, so that a second
+                    // record in the same notification is not lost.
+                    if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                     {
-                        await GetSensorPlotValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                        await GetSensorPlotValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                     }
                 }
                 else
@@ -307,9 +307,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                         Device.BeginInvokeOnMainThread(() => { DataPackets.Add($"<-  {"{" + stringgg + "}"}"); });
                         BufferedSensorValue.Clear();
                         StartSensorBufferedValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetSensorPlotValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetSensorPlotValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -332,12 +332,13 @@ namespace SELTEVIA.RemoteManager.Core.Common
             if (characteristicValue.StartsWith("\r")) characteristicValue = characteristicValue.Replace("\r", "");
             if (StartSensorStatisticsValueRecord == false && characteristicValue.Contains("{H"))
             {
+                characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{H", StringComparison.Ordinal));
                 if (characteristicValue.Contains("}"))
                 {
                     if (characteristicValue.Contains("{") && characteristicValue.Contains("}"))
                     {
                         // Every opening brace is removed before cutting at "}", as in the B
-                        // parser, so the text before a leading "}" may be empty.
+                        // parser.
                         StatisticsSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                     }
                     // Guards against a doubled opening brace left in the builder, which would
@@ -347,9 +348,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                     DataPackets.Add($"<-  {"{" + StatisticsSensorValue.ToString() + "}"}");
                     StatisticsSensorValue.Clear();
                     StartSensorStatisticsValueRecord = false;
-                    if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                    if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                     {
-                        await GetSensorStatisticsValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                        await GetSensorStatisticsValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                     }
                 }
                 else
@@ -370,9 +371,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                         DataPackets.Add($"<-  {"{" + StatisticsSensorValue.ToString() + "}"}");
                         StatisticsSensorValue.Clear();
                         StartSensorStatisticsValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetSensorStatisticsValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetSensorStatisticsValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -393,15 +394,16 @@ namespace SELTEVIA.RemoteManager.Core.Common
             if (string.IsNullOrEmpty(characteristicValue)) return;
             if (StartSensorLimitValueRecord == false && characteristicValue.Contains("{G"))
             {
+                characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{G", StringComparison.Ordinal));
                 if (characteristicValue.Contains("}"))
                 {
                     LimitSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                     DataPackets.Add($"<-  {"{" + LimitSensorValue.ToString() + "}"}");
                     LimitSensorValue.Clear();
                     StartSensorLimitValueRecord = false;
-                    if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                    if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                     {
-                        await GetSensorLimitsValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                        await GetSensorLimitsValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                     }
 
                     // Set after any trailing record has also been parsed, so it stays false once
@@ -427,9 +429,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                         DataPackets.Add($"<-  {"{" + LimitSensorValue.ToString() + "}"}");
                         LimitSensorValue.Clear();
                         StartSensorLimitValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetSensorLimitsValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetSensorLimitsValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -453,15 +455,16 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 if (string.IsNullOrEmpty(characteristicValue)) return;
                 if (StartMessageCounterValueRecord == false && characteristicValue.Contains("{F"))
                 {
+                    characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{F", StringComparison.Ordinal));
                     if (characteristicValue.Contains("}"))
                     {
                         MessageCounterValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
                         DataPackets.Add($"<-  {"{" + MessageCounterValue.ToString() + "}"}");
                         MessageCounterValue.Clear();
                         StartMessageCounterValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetMessageCounterValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetMessageCounterValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -478,9 +481,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                         DataPackets.Add($"<-  {"{" + MessageCounterValue.ToString() + "}"}");
                         MessageCounterValue.Clear();
                         StartMessageCounterValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetMessageCounterValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetMessageCounterValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -509,6 +512,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 if (characteristicValue.StartsWith("\r")) characteristicValue = characteristicValue.Replace("\r", "");
                 if (StartAverageSensorValueRecord == false && characteristicValue.Contains("{B"))
                 {
+                    characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{B", StringComparison.Ordinal));
                     if (characteristicValue.Contains("}"))
                     {
                         // Replace removes every opening brace in the fragment before cutting at
@@ -518,9 +522,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
                         AverageSensorValue.Clear();
                         StartAverageSensorValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetAverageSensorValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetAverageSensorValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -538,9 +542,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
                         AverageSensorValue.Clear();
                         StartAverageSensorValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetAverageSensorValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetAverageSensorValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -571,6 +575,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 if (string.IsNullOrEmpty(characteristicValue)) return;
                 if (StartFullSensorValueRecord == false && characteristicValue.Contains("{A"))
                 {
+                    characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{A", StringComparison.Ordinal));
                     if (characteristicValue.Contains("}"))
                     {
                         FullSensorValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
@@ -578,9 +583,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
                         FullSensorValue.Clear();
                         StartFullSensorValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetFullSensorValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetFullSensorValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -598,9 +603,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
                         FullSensorValue.Clear();
                         StartFullSensorValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetFullSensorValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                            await GetFullSensorValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                         }
                     }
                     else
@@ -628,6 +633,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 if (string.IsNullOrEmpty(characteristicValue)) return;
                 if (StartSensorStationValueRecord == false && characteristicValue.Contains("{E"))
                 {
+                    characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{E", StringComparison.Ordinal));
                     if (characteristicValue.Contains("}"))
                     {
                         SensorStationValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
@@ -635,9 +641,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
                         SensorStationValue.Clear();
                         StartSensorStationValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetSensorStationValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
+                            await GetSensorStationValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
                         }
                     }
                     else
@@ -655,9 +661,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
                         SensorStationValue.Clear();
                         StartSensorStationValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetSensorStationValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
+                            await GetSensorStationValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
                         }
                     }
                     else
@@ -684,6 +690,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
                 if (string.IsNullOrEmpty(characteristicValue)) return;
                 if (StartSensorStationDValueRecord == false && characteristicValue.Contains("{D"))
                 {
+                    characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{D", StringComparison.Ordinal));
                     if (characteristicValue.Contains("}"))
                     {
                         StationSettingDValue.Append(characteristicValue.Replace("{", "").GetUntilOrEmpty("}"));
@@ -691,9 +698,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
 
                         StationSettingDValue.Clear();
                         StartSensorStationDValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetStationSettingDValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
+                            await GetStationSettingDValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
                         }
                     }
                     else
@@ -710,9 +717,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                         DataPackets.Add($"<-  {"{" + StationSettingDValue.ToString() + "}"}");
                         StationSettingDValue.Clear();
                         StartSensorStationDValueRecord = false;
-                        if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                        if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                         {
-                            await GetStationSettingDValues(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
+                            await GetStationSettingDValues(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(false);
                         }
                     }
                     else
@@ -739,6 +746,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
             if (string.IsNullOrEmpty(characteristicValue)) return;
             if (StartUnfilteredSensorValueRecord == false && characteristicValue.Contains("{C"))
             {
+                characteristicValue = characteristicValue.Substring(characteristicValue.IndexOf("{C", StringComparison.Ordinal));
                 if (characteristicValue.Contains("}"))
                 {
                     if (characteristicValue.Contains("{") && characteristicValue.Contains("}"))
@@ -749,9 +757,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                     DataPackets.Add($"<-  {"{" + UnfilteredSensorValue.ToString() + "}"}");
                     UnfilteredSensorValue.Clear();
                     StartUnfilteredSensorValueRecord = false;
-                    if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                    if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                     {
-                        await GetUnfilteredSensorValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                        await GetUnfilteredSensorValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                     }
                 }
                 else
@@ -768,9 +776,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
                     DataPackets.Add($"<-  {"{" + UnfilteredSensorValue.ToString() + "}"}");
                     UnfilteredSensorValue.Clear();
                     StartUnfilteredSensorValueRecord = false;
-                    if (!string.IsNullOrWhiteSpace(CharacteristicValue.GetAfterOrEmpty("}")))
+                    if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
                     {
-                        await GetUnfilteredSensorValuesAsync(CharacteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
+                        await GetUnfilteredSensorValuesAsync(characteristicValue.GetAfterOrEmpty("}")).ConfigureAwait(true);
                     }
                 }
                 else

@@ -9,7 +9,7 @@ namespace SELTEVIA.RemoteManager.Core.Converters
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			int v;
-			// Text that isn't an integer, and any unlisted code such as 1 or 4, shows as normal.
+			// Text that isn't an integer, and any unlisted code, shows as normal.
 			if (!int.TryParse(value.ToString(), out v))
 				return "normal";
 			switch (v)
@@ -17,8 +17,10 @@ namespace SELTEVIA.RemoteManager.Core.Converters
 				case 0:
 					return "normal";
 				case 2:
+				case 4:
 					return "warning";
 				case 8:
+				case 1:
 					return "alarm";
 				case 128:
 					return "error";

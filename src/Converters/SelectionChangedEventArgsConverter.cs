@@ -10,12 +10,12 @@ namespace SELTEVIA.RemoteManager.Core.Converters
         public object Convert(object value, Type targetType,object parameter, CultureInfo culture)
         {
            
-            NotifyCollectionChangedEventArgs args = value as NotifyCollectionChangedEventArgs;
+            SelectionChangedEventArgs args = value as SelectionChangedEventArgs;
             // Passes the event args through unchanged. Any other value, including null, throws
             // ArgumentException.
-            if (!(value is NotifyCollectionChangedEventArgs))
+            if (!(value is SelectionChangedEventArgs))
             {
-                throw new ArgumentException("Expected NotifyCollectionChangedEventArgs as value", "value");
+                throw new ArgumentException("Expected SelectionChangedEventArgs as value", "value");
             }
 
             return args;

@@ -18,11 +18,11 @@ namespace SELTEVIA.RemoteManager.Core.Helpers
         }
 
         /// <summary>
-        /// The text after the last stopAt, or empty when stopAt is absent: "{J1}{J2" gives "{J2".
+        /// The text after the first stopAt, or empty when stopAt is absent: "{J1}{J2}" gives "{J2}".
         /// </summary>
         public static string GetAfterOrEmpty(this string text, string stopAt)
         {
-            int index = text.LastIndexOf(stopAt, StringComparison.Ordinal);
+            int index = text.IndexOf(stopAt, StringComparison.Ordinal);
             return index >= 0 ? text.Substring(index + stopAt.Length) : string.Empty;
         }
 

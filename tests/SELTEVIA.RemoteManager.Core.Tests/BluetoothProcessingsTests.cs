@@ -88,8 +88,20 @@ namespace SELTEVIA.RemoteManager.Core.Tests
 
             Receive("{A1", "}{C1", "2}");
 
-            // The text before the "}" that closes A is logged by C as an empty entry of its own.
-            Assert.Equal(new[] { "<-  {A1}", "<-  {C12}" }, processing.DataPackets.Skip(1).Where(packet => packet != "<-  {}"));
+            Assert.Equal(new[] { "<-  {A1}", "<-  {C12}" }, processing.DataPackets.Skip(1));
+        }
+
+        [Theory]
+        [InlineData("J", "{J1}{J2}", "<-  {J1}", "<-  {J2}")]
+        [InlineData("A", "{F1}{F2}", "<-  {F1}", "<-  {F2}")]
+        [InlineData("A", "{A1}{A2}", "<-  {A1}", "<-  {A2}")]
+        public async Task EveryWholeRecordInOneNotificationIsLogged(string type, string fragment, params string[] logged)
+        {
+            await processing.SendCommandToDevice("{Q}", type);
+
+            Receive(fragment);
+
+            Assert.Equal(logged, processing.DataPackets.Skip(1));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using Plugin.BLE;
-using System.Collections.Specialized;
 using System.Globalization;
 using SELTEVIA.RemoteManager.Core.Converters;
 using SELTEVIA.RemoteManager.Core.Helpers;
@@ -55,9 +54,9 @@ namespace SELTEVIA.RemoteManager.Core.Tests
 
         [Theory]
         [InlineData(0, "normal", "OK")]
-        [InlineData(1, "normal", "Low Alarm")]
+        [InlineData(1, "alarm", "Low Alarm")]
         [InlineData(2, "warning", "Low Warning")]
-        [InlineData(4, "normal", "High Warning")]
+        [InlineData(4, "warning", "High Warning")]
         [InlineData(8, "alarm", "High Alarm")]
         [InlineData(128, "error", "Error")]
         [InlineData(16, "normal", "OK")]
@@ -79,8 +78,11 @@ namespace SELTEVIA.RemoteManager.Core.Tests
             Assert.Equal("", new ColorValidationConverter().Convert(null, typeof(string), null, culture));
             Assert.IsType<StreamImageSource>(new FileToImageSourceConverter().Convert(new byte[] { 1 }, typeof(ImageSource), null, culture));
             Assert.Null(new FileToImageSourceConverter().Convert("photo.png", typeof(ImageSource), null, culture));
-            var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-            Assert.Same(args, new SelectionChangedEventArgsConverter().Convert(args, typeof(object), null, culture));
+            var list = new CollectionView { SelectionMode = SelectionMode.Single, ItemsSource = new[] { "a", "b" } };
+            SelectionChangedEventArgs selection = null;
+            list.SelectionChanged += (s, args) => selection = args;
+            list.SelectedItem = "b";
+            Assert.Same(selection, new SelectionChangedEventArgsConverter().Convert(selection, typeof(object), null, culture));
             Assert.Throws<ArgumentException>(() => new SelectionChangedEventArgsConverter().Convert("x", typeof(object), null, culture));
             Assert.Equal(false, new BooleanToFalseConverter().Convert(true, typeof(bool), null, culture));
             Assert.Equal("--", new SensorValueValidationConverter().Convert(double.PositiveInfinity, typeof(string), null, culture));
