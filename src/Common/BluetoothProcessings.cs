@@ -259,9 +259,9 @@ namespace SELTEVIA.RemoteManager.Core.Common
         /// Reassembles "{J" records that may be split across notifications. Rule: while no record
         /// is open, text before "{J" is dropped, and a fragment with no "}" after it starts a
         /// record and sets the flag; later fragments are appended until one containing "}" closes
-        /// it. The record is then logged as "&lt;- {...}". Example: fragment "{J1,2" stores "J1,2" with the flag set. Fragment "3,4}"
-        /// appends the text GetUntilOrEmpty returns for "}", then logs the record. The tag letter
-        /// stays in the logged packet.
+        /// it. The record is then logged as "&lt;- {...}". Example: fragment "{J1,2" stores "J1,2"
+        /// with the flag set. Fragment "3,4}" appends the text GetUntilOrEmpty returns for "}",
+        /// then logs the record. The tag letter stays in the logged packet.
         /// </summary>
         public async Task GetSensorPlotValuesAsync(string characteristicValue)
         {
@@ -737,7 +737,7 @@ namespace SELTEVIA.RemoteManager.Core.Common
         }
 
         /// <summary>
-        /// Reassembles "{C" records. When the opening fragment already contains "}", the record is
+        /// Reassembles "{C" records. When the text from "{C" on already contains "}", the record is
         /// completed in one step. As in the H parser, every opening brace is removed before cutting
         /// at "}".
         /// </summary>
