@@ -303,8 +303,8 @@ namespace SELTEVIA.RemoteManager.Core.Common
                     if (characteristicValue.Contains("}"))
                     {
                         BufferedSensorValue.Append(characteristicValue.GetUntilOrEmpty("}"));
-                        var stringgg = BufferedSensorValue.ToString();
-                        Device.BeginInvokeOnMainThread(() => { DataPackets.Add($"<-  {"{" + stringgg + "}"}"); });
+                        var bufferedValue = BufferedSensorValue.ToString();
+                        Device.BeginInvokeOnMainThread(() => { DataPackets.Add($"<-  {"{" + bufferedValue + "}"}"); });
                         BufferedSensorValue.Clear();
                         StartSensorBufferedValueRecord = false;
                         if (!string.IsNullOrWhiteSpace(characteristicValue.GetAfterOrEmpty("}")))
@@ -807,8 +807,8 @@ namespace SELTEVIA.RemoteManager.Core.Common
             {
                 // Counts both brace kinds together. Split yields one more piece than separators,
                 // hence the minus one for each. Example: "{x}" gives 1 + 1 = 2.
-                var breacketsCount = input.Split('{').Length - 1 + (input.Split('}').Length - 1);
-                if (breacketsCount > 2)
+                var bracketsCount = input.Split('{').Length - 1 + (input.Split('}').Length - 1);
+                if (bracketsCount > 2)
                     return false;
 
                 foreach (var symbol in input)
