@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Globalization;
 using Xamarin.Forms;
 
@@ -10,7 +9,6 @@ namespace SELTEVIA.RemoteManager.Core.Converters
         public object Convert(object value, Type targetType,object parameter, CultureInfo culture)
         {
            
-            SelectionChangedEventArgs args = value as SelectionChangedEventArgs;
             // Passes the event args through unchanged. Any other value, including null, throws
             // ArgumentException.
             if (!(value is SelectionChangedEventArgs))
@@ -18,7 +16,7 @@ namespace SELTEVIA.RemoteManager.Core.Converters
                 throw new ArgumentException("Expected SelectionChangedEventArgs as value", "value");
             }
 
-            return args;
+            return value;
             
         }
 
